@@ -26,8 +26,8 @@ public sealed class LayoutParser
     }
 
     /// <summary>
-    /// Errors never escape: any exception is written into the report, which is then closed, so a
-    /// batch carries on with the next file.
+    /// Errors never escape: any exception is written into the report, which is then closed, and to
+    /// the error output with exit code 1, so a batch carries on with the next file.
     /// </summary>
     internal void Read()
     {
@@ -66,6 +66,9 @@ public sealed class LayoutParser
             {
                 writer.WriteLine(ex.ToString());
             }
+
+            Console.Error.WriteLine($"{_inputFile}: {ex.Message}");
+            Environment.ExitCode = 1;
         }
         finally
         {

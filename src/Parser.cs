@@ -76,6 +76,9 @@ public sealed class Parser
             {
                 writer.WriteLine(ex.ToString());
             }
+
+            Console.Error.WriteLine($"{_inputFile}: {ex.Message}");
+            Environment.ExitCode = 1;
         }
         finally
         {
