@@ -393,7 +393,7 @@ public sealed class Parser
         if (arraySize == -1)
         {
             // Just one value present
-            double value = reader.ReadSingle();
+            float value = reader.ReadSingle();
             writer.WriteLine($"{"Value:",MetadataAlignment}{value}");
         }
         else if (arraySize == 0)
@@ -407,7 +407,7 @@ public sealed class Parser
             {
                 if (i < _arrayLimit)
                 {
-                    double value = reader.ReadSingle();
+                    float value = reader.ReadSingle();
                     writer.WriteLine($"{value}");
                 }
                 else
