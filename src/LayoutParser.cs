@@ -226,16 +226,16 @@ public sealed class LayoutParser
                 // skipped, so these tags are expected to carry a single value.
                 switch (blockId)
                 {
-                    case 512:
+                    case (int)MetadataID.NumLongChannels:
                         _numLongChannels = reader.ReadInt32();
                         break;
-                    case 513:
+                    case (int)MetadataID.NumTransverseChannels:
                         _numTransverseChannels = reader.ReadInt32();
                         break;
-                    case 514:
+                    case (int)MetadataID.NumLongPoints:
                         _numLongPoints = reader.ReadInt32();
                         break;
-                    case 515:
+                    case (int)MetadataID.NumTransversePoints:
                         _numTransversePoints = reader.ReadInt32();
                         break;
                     default:

@@ -64,8 +64,7 @@ public enum MetadataID
     Hemisphere = 0x0144, // 324
     RouteImage = 0x0145, // 325
     /// <summary>
-    /// The values 512 to 515 are matched as numeric literals in both readers, so renumbering these
-    /// entries would not change what those readers do.
+    /// Both readers take the sizes of the sample blocks from the values of these four tags.
     /// </summary>
     NumLongChannels = 0x0200, // 512
     NumTransverseChannels = 0x0201, // 513

@@ -351,16 +351,16 @@ public sealed class Parser
             // them unchanged.
             switch (blockId)
             {
-                case 512:
+                case (int)MetadataID.NumLongChannels:
                     _numLongChannels = value;
                     break;
-                case 513:
+                case (int)MetadataID.NumTransverseChannels:
                     _numTransverseChannels = value;
                     break;
-                case 514:
+                case (int)MetadataID.NumLongPoints:
                     _numLongPoints = value;
                     break;
-                case 515:
+                case (int)MetadataID.NumTransversePoints:
                     _numTransversePoints = value;
                     break;
             }
