@@ -63,7 +63,7 @@ public sealed class Parser
 
                     // Sample blocks are read only after all metadata, because the count tags set
                     // their sizes.
-                    ProcessLongitudinalData(reader, writer);
+                    ReadLongitudinalData(reader, writer);
                     ReadTransverseData(reader, writer);
                     writer.WriteLine();
                     ReadTrailer(fileStream, writer);
@@ -204,7 +204,7 @@ public sealed class Parser
     /// Reads channels times points floats, prints up to the limit and then seeks past the rest; for
     /// example a size of 5000 with a limit of 10 skips 4990 times 4, which is 19960 bytes.
     /// </summary>
-    private void ProcessLongitudinalData(BinaryReader reader, StreamWriter writer)
+    private void ReadLongitudinalData(BinaryReader reader, StreamWriter writer)
     {
         int size = _numLongChannels * _numLongPoints;
 
