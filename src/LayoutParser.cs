@@ -116,19 +116,19 @@ public sealed class LayoutParser
     /// Size is channels times points times 4 bytes per float, for example 2 channels by 1000 points
     /// gives 8000 bytes.
     /// </summary>
-    private void ReadLongitudinalData(Stream reader, StreamWriter writer)
+    private void ReadLongitudinalData(Stream stream, StreamWriter writer)
     {
         int dataSize = _numLongChannels * _numLongPoints * 4;
 
         // Just skip the data since we're counting on skipping far ahead.
-        reader.Position += dataSize;
+        stream.Position += dataSize;
 
         writer.WriteLine();
         if (dataSize == 0)
         {
             writer.WriteLine($"Longitudinal data: {dataSize} bytes (none specified)");
         }
-        else if (reader.Position > reader.Length)
+        else if (stream.Position > stream.Length)
         {
             writer.WriteLine($"Longitudinal data: {dataSize} bytes (incomplete)");
         }
@@ -138,20 +138,20 @@ public sealed class LayoutParser
         }
     }
 
-    private void ReadTransverseData(Stream reader, StreamWriter writer)
+    private void ReadTransverseData(Stream stream, StreamWriter writer)
     {
         // Same arithmetic as the longitudinal block, using the transverse counts.
         int dataSize = _numTransverseChannels * _numTransversePoints * 4;
 
         // Just skip the data since we're counting on skipping far ahead.
-        reader.Position += dataSize;
+        stream.Position += dataSize;
 
         writer.WriteLine();
         if (dataSize == 0)
         {
             writer.WriteLine($"Transverse Data: {dataSize} bytes (none specified)");
         }
-        else if (reader.Position > reader.Length)
+        else if (stream.Position > stream.Length)
         {
             writer.WriteLine($"Transverse Data: {dataSize} bytes (incomplete)");
         }
@@ -165,10 +165,10 @@ public sealed class LayoutParser
     /// Reads at most 3 bytes; past the end of the stream readSize is 0, and any other content is
     /// reported by its length alone.
     /// </summary>
-    private static void ReadTrailer(Stream reader, StreamWriter writer)
+    private static void ReadTrailer(Stream stream, StreamWriter writer)
     {
         byte[] bytes = new byte[3];
-        int readSize = reader.Read(bytes, 0, 3);
+        int readSize = stream.Read(bytes, 0, 3);
         writer.WriteLine();
         if (System.Text.Encoding.ASCII.GetString(bytes, 0, readSize) == "@@@")
         {

@@ -261,10 +261,10 @@ public sealed class Parser
     /// <summary>
     /// Prints whatever 0 to 3 bytes remain, with no check against the trailer text.
     /// </summary>
-    private static void ReadTrailer(Stream reader, StreamWriter writer)
+    private static void ReadTrailer(Stream stream, StreamWriter writer)
     {
         byte[] bytes = new byte[3];
-        int readSize = reader.Read(bytes, 0, 3);
+        int readSize = stream.Read(bytes, 0, 3);
 
         writer.WriteLine("Trailer:");
 
