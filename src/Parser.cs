@@ -36,7 +36,7 @@ public sealed class Parser
         {
             // int.MaxValue makes the limit checks always pass, so no array is cut.
             _arrayLimit = int.MaxValue;
-            _metadataValuesDescription = $"Values:";
+            _metadataValuesDescription = "Values:";
         }
     }
 
@@ -302,7 +302,7 @@ public sealed class Parser
                 }
                 else
                 {
-                    reader.BaseStream.Position += ((arraySize) - _arrayLimit) * 8; // Double
+                    reader.BaseStream.Position += (arraySize - _arrayLimit) * 8; // Double
                     break;
                 }
             }
